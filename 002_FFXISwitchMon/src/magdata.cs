@@ -6,6 +6,9 @@ using System.Diagnostics;
 
 namespace FFXISwitchMon
 {
+    public delegate void MagnifierStateCallback( MagData state );
+    public delegate void MagnifierSetCallback( MagSet set );
+
     public class MagData
     {
         [Flags]

@@ -4,6 +4,16 @@ using System.Windows.Forms;
 
 namespace FFXISwitchMon
 {
+    public enum ActionCommand
+    {
+        ActivateNext = 0,
+        ActivatePrev = 1,
+        ToggleZoom = 2,
+        ToggleMagnifiers = 3,
+        CycleSets = 4,
+        OpenMenu
+    }
+
     static class Program
     {
         public static Dictionary<ActionCommand, String> ActionDescription;

@@ -5,6 +5,8 @@ using System.Diagnostics;
 
 namespace Joy
 {
+	public delegate void ButtonPressCallback( Joystick Joystick, int ID );
+
 	public class Joystick
 	{
 		private Device    m_joystick;

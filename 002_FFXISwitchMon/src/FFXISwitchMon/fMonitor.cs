@@ -160,7 +160,9 @@ namespace FFXISwitchMon
         if (value != joystick)
         {
           joystick.Unacquire();
+          joystick.ButtonPressDown -= new Joy.ButtonPressCallback(joystick_ButtonPressDown);
           joystick = value;
+          joystick.ButtonPressDown += new Joy.ButtonPressCallback(joystick_ButtonPressDown);
           joystick.Acquire();
         }
       }
