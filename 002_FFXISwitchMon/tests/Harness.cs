@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FFXISwitchMon.Tests
+{
+    /// <summary>
+    /// Runs the program's own parts here: Program's start-up, stand-in game windows, a js_event device file.
+    /// </summary>
+    static class Harness
+    {
+        public static readonly string Stubs = FindStubs();
+
+        static Harness()
+        {
+            // Program.Main fills Program's tables and creates its fMonitor; its message loop ends at once.
+            Thread main = new Thread(() =>
+            {
+                Application.Idle += ExitOnIdle;
+                typeof(fMonitor).Assembly.EntryPoint.Invoke(null, null);
+            });
+            main.SetApartmentState(ApartmentState.STA);
+            main.Start();
+            main.Join();
+        }
+
+        static void ExitOnIdle(object sender, EventArgs e)
+        {
+            Application.Idle -= ExitOnIdle;
+            Application.ExitThread();
+        }
+
+        static string FindStubs()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "stubs", "winapi")))
+                dir = Path.GetDirectoryName(dir);
+            return Path.Combine(dir, "stubs");
+        }
+
+        /// <summary>
+        /// A new fMonitor, as Program creates it, on a fresh registry key and a fresh joystick device file.
+        /// </summary>
+        public static fMonitor Monitor(Pad pad, bool keepRegistry = false)
+        {
+            if (!keepRegistry)
+                Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\FFOSwitchMon", false);
+            Environment.SetEnvironmentVariable("DIRECTINPUT_DEVICE_DIR", pad.Dir);
+            fMonitor monitor = new fMonitor();
+            Pump(100);
+            return monitor;
+        }
+
+        /// <summary>
+        /// Pump the message loop until the condition holds (or the time runs out); returns the condition.
+        /// </summary>
+        public static bool Until(Func<bool> condition, int ms = 3000)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (!condition() && sw.ElapsedMilliseconds < ms)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return condition();
+        }
+
+        public static void Pump(int ms)
+        {
+            Until(() => false, ms);
+        }
+
+        /// <summary>
+        /// Answer the next modal form of the given type name, as a user would.
+        /// </summary>
+        public static void Answer(string formType, Action<Form> answer)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 50;
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form.GetType().Name == formType && form.Visible)
+                    {
+                        timer.Dispose();
+                        answer(form);
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+        }
+
+        public static void Answer(string formType, DialogResult result)
+        {
+            Answer(formType, form => form.DialogResult = result);
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        public static void Click(object owner, string menuItem)
+        {
+            Field<ToolStripMenuItem>(owner, menuItem).PerformClick();
+        }
+    }
+
+    /// <summary>
+    /// A stand-in game window (stubs/winapi/pol.exe or ffxiv.exe).
+    /// </summary>
+    sealed class Game : IDisposable
+    {
+        public readonly Process Process;
+        public IntPtr Hwnd;
+
+        public Game(string title, string cls = "FFXiClass", string exe = "pol.exe")
+        {
+            Process = Process.Start(Path.Combine(Harness.Stubs, "winapi", exe), "\"" + title + "\" " + cls);
+            Harness.Until(() =>
+            {
+                WinAPI.EnumWindows((hWnd, l) =>
+                {
+                    uint pid;
+                    WinAPI.GetWindowThreadProcessId(hWnd, out pid);
+                    if (pid == Process.Id && !WinAPI.IsIconic(hWnd)) Hwnd = hWnd;
+                    return true;
+                }, 0);
+                return Hwnd != IntPtr.Zero;
+            });
+        }
+
+        public void Dispose()
+        {
+            if (!Process.HasExited) Process.Kill();
+            Process.WaitForExit();
+        }
+    }
+
+    /// <summary>
+    /// A joystick device file, fed with js_event records.
+    /// </summary>
+    sealed class Pad
+    {
+        public readonly string Dir;
+        readonly string file;
+
+        public Pad()
+        {
+            Dir = Path.Combine(Path.GetTempPath(), "pad-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Dir);
+            file = Path.Combine(Dir, "js0");
+            File.WriteAllBytes(file, new byte[0]);
+        }
+
+        void Event(int type, int number, short value)
+        {
+            List<byte> ev = new List<byte>(BitConverter.GetBytes(0u));
+            ev.AddRange(BitConverter.GetBytes(value));
+            ev.Add((byte)type);
+            ev.Add((byte)number);
+            using (FileStream fs = new FileStream(file, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
+                fs.Write(ev.ToArray(), 0, 8);
+        }
+
+        public void Button(int number, bool down) { Event(1, number, (short)(down ? 1 : 0)); }
+
+        public void Axis(int number, short value) { Event(2, number, value); }
+
+        /// <summary>
+        /// Press and release a button, giving the joystick's 100 ms poll time to see each.
+        /// </summary>
+        public void Tap(int number)
+        {
+            Button(number, true);
+            Harness.Pump(250);
+            Button(number, false);
+            Harness.Pump(250);
+        }
+    }
+}

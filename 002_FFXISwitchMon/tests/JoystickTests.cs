@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace FFXISwitchMon.Tests
+{
+    public class JoystickTests
+    {
+        [Fact]
+        public void APressThenAReleaseRaiseButtonDownThenButtonUp()
+        {
+            Pad pad = new Pad();
+            System.Environment.SetEnvironmentVariable("DIRECTINPUT_DEVICE_DIR", pad.Dir);
+            Joy.Joystick joystick = new Joy.Joysticks()[0];
+            List<string> seen = new List<string>();
+            joystick.ButtonPressDown += (j, id) => seen.Add("down " + id);
+            joystick.ButtonPressUp += (j, id) => seen.Add("up " + id);
+            joystick.Acquire();
+
+            pad.Button(3, true);
+            Assert.True(Harness.Until(() => seen.Count == 1));
+            pad.Button(3, false);
+            Assert.True(Harness.Until(() => seen.Count == 2));
+            Assert.Equal(new[] { "down 3", "up 3" }, seen);
+            Assert.Equal(joystick.ID, new Joy.Joysticks()[0].ID);
+            joystick.Unacquire();
+        }
+    }
+}
