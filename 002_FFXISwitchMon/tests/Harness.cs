@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -18,24 +19,56 @@ namespace FFXISwitchMon.Tests
     {
         public static readonly string Stubs = FindStubs();
 
+        /// <summary>
+        /// A control of the program's UI thread, the thread that runs Program.Main and its message loop.
+        /// </summary>
+        static Control ui;
+
         static Harness()
         {
-            // Program.Main fills Program's tables and creates its fMonitor; its message loop ends at once.
+            // Program.Main fills Program's tables, creates its fMonitor (with no joystick) and runs its message loop.
+            Environment.SetEnvironmentVariable("DIRECTINPUT_DEVICE_DIR", new Pad().Dir);
+            ManualResetEvent running = new ManualResetEvent(false);
+            Control control = null;
             Thread main = new Thread(() =>
             {
-                Application.Idle += ExitOnIdle;
+                control = new Control();
+                control.CreateControl();
+                System.Windows.Forms.Timer started = new System.Windows.Forms.Timer();
+                started.Interval = 10;
+                started.Tick += (s, e) => { started.Dispose(); running.Set(); };
+                started.Start();
                 typeof(fMonitor).Assembly.EntryPoint.Invoke(null, null);
             });
+            main.IsBackground = true;
             main.SetApartmentState(ApartmentState.STA);
             main.Start();
-            main.Join();
+            running.WaitOne();
+            ui = control;
         }
 
-        static void ExitOnIdle(object sender, EventArgs e)
+        /// <summary>
+        /// Run a test on the program's UI thread, where Windows Forms' timers tick.
+        /// </summary>
+        public static void Run(Action test)
         {
-            Application.Idle -= ExitOnIdle;
-            Application.ExitThread();
+            ui.Invoke(new Action(() =>
+            {
+                List<Form> before = new List<Form>();
+                foreach (Form form in Application.OpenForms) before.Add(form);
+                try { test(); }
+                finally
+                {
+                    foreach (fMonitor monitor in monitors) monitor.Dispose();
+                    monitors.Clear();
+                    List<Form> opened = new List<Form>();
+                    foreach (Form form in Application.OpenForms) if (!before.Contains(form)) opened.Add(form);
+                    foreach (Form form in opened) form.Dispose();
+                }
+            }));
         }
+
+        static readonly List<fMonitor> monitors = new List<fMonitor>();
 
         static string FindStubs()
         {
@@ -54,6 +87,7 @@ namespace FFXISwitchMon.Tests
                 Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\FFOSwitchMon", false);
             Environment.SetEnvironmentVariable("DIRECTINPUT_DEVICE_DIR", pad.Dir);
             fMonitor monitor = new fMonitor();
+            monitors.Add(monitor);
             Pump(100);
             return monitor;
         }
@@ -125,7 +159,7 @@ namespace FFXISwitchMon.Tests
 
         public Game(string title, string cls = "FFXiClass", string exe = "pol.exe")
         {
-            Process = Process.Start(Path.Combine(Harness.Stubs, "winapi", exe), "\"" + title + "\" " + cls);
+            Process = Process.Start(Path.Combine(Path.Combine(Harness.Stubs, "winapi"), exe), "\"" + title + "\" " + cls);
             Harness.Until(() =>
             {
                 WinAPI.EnumWindows((hWnd, l) =>
@@ -137,6 +171,28 @@ namespace FFXISwitchMon.Tests
                 }, 0);
                 return Hwnd != IntPtr.Zero;
             });
+        }
+
+        [DllImport("libX11.so.6")]
+        static extern IntPtr XOpenDisplay(IntPtr name);
+
+        [DllImport("libX11.so.6")]
+        static extern int XGetGeometry(IntPtr display, IntPtr window, out IntPtr root, out int x, out int y,
+            out uint width, out uint height, out uint border, out uint depth);
+
+        static readonly IntPtr display = XOpenDisplay(IntPtr.Zero);
+
+        /// <summary>
+        /// The window's place and size on the screen.
+        /// </summary>
+        public System.Drawing.Rectangle Bounds
+        {
+            get
+            {
+                IntPtr root; int x, y; uint w, h, border, depth;
+                XGetGeometry(display, Hwnd, out root, out x, out y, out w, out h, out border, out depth);
+                return new System.Drawing.Rectangle(x, y, (int)w, (int)h);
+            }
         }
 
         public void Dispose()

@@ -8,6 +8,8 @@ namespace FFXISwitchMon.Tests
         [Fact]
         public void APressThenAReleaseRaiseButtonDownThenButtonUp()
         {
+            Harness.Run(() =>
+            {
             Pad pad = new Pad();
             System.Environment.SetEnvironmentVariable("DIRECTINPUT_DEVICE_DIR", pad.Dir);
             Joy.Joystick joystick = new Joy.Joysticks()[0];
@@ -23,6 +25,7 @@ namespace FFXISwitchMon.Tests
             Assert.Equal(new[] { "down 3", "up 3" }, seen);
             Assert.Equal(joystick.ID, new Joy.Joysticks()[0].ID);
             joystick.Unacquire();
+            });
         }
     }
 }
