@@ -552,7 +552,7 @@ namespace FFXISwitchMon
         {
             m_monitor = parent;
             m_config = config.OpenSubKey( "sets" );
-            m_sets = new Dictionary<string, MagSet>();
+            m_sets = new Dictionary<string, MagSet>( StringComparer.OrdinalIgnoreCase ); // registry key names ignore case
             String last_default = m_config.GetValue<String>( "LastSet", null );
             foreach ( String name in m_config.GetSubKeyNames() )
             {

@@ -114,8 +114,9 @@ namespace FFXISwitchMon.Tests
         /// <summary>
         /// Answer the next modal form of the given type name, as a user would.
         /// </summary>
-        public static void Answer(string formType, Action<Form> answer)
+        public static Func<bool> Answer(string formType, Action<Form> answer)
         {
+            bool answered = false;
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
             timer.Interval = 50;
             timer.Tick += (s, e) =>
@@ -125,22 +126,33 @@ namespace FFXISwitchMon.Tests
                     if (form.GetType().Name == formType && form.Visible)
                     {
                         timer.Dispose();
+                        answered = true;
                         answer(form);
                         return;
                     }
                 }
             };
             timer.Start();
+            return () => answered;
         }
 
-        public static void Answer(string formType, DialogResult result)
+        public static Func<bool> Answer(string formType, DialogResult result)
         {
-            Answer(formType, form => form.DialogResult = result);
+            return Answer(formType, form => form.DialogResult = result);
         }
 
         public static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>
+        /// Raise a control's event as Windows Forms does, through its protected On... method.
+        /// </summary>
+        public static void Raise(Control control, string method, EventArgs args)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { args.GetType() }, null)
+                .Invoke(control, new object[] { args });
         }
 
         public static void Click(object owner, string menuItem)
