@@ -26,6 +26,8 @@ namespace FFXISwitchMon.Tests
 
         static Harness()
         {
+            // The program runs from its own folder (its menu sound is found there).
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             // Program.Main fills Program's tables, creates its fMonitor (with no joystick) and runs its message loop.
             Environment.SetEnvironmentVariable("DIRECTINPUT_DEVICE_DIR", new Pad().Dir);
             ManualResetEvent running = new ManualResetEvent(false);
@@ -155,6 +157,11 @@ namespace FFXISwitchMon.Tests
                 .Invoke(control, new object[] { args });
         }
 
+        public static T Prop<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetProperty(name).GetValue(owner);
+        }
+
         public static void Click(object owner, string menuItem)
         {
             Field<ToolStripMenuItem>(owner, menuItem).PerformClick();
@@ -222,11 +229,11 @@ namespace FFXISwitchMon.Tests
         public readonly string Dir;
         readonly string file;
 
-        public Pad()
+        public Pad(string dir = null, string name = "js0")
         {
-            Dir = Path.Combine(Path.GetTempPath(), "pad-" + Guid.NewGuid().ToString("N"));
+            Dir = dir ?? Path.Combine(Path.GetTempPath(), "pad-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
-            file = Path.Combine(Dir, "js0");
+            file = Path.Combine(Dir, name);
             File.WriteAllBytes(file, new byte[0]);
         }
 

@@ -106,8 +106,8 @@ namespace FFXISwitchMon
             Label label = new Label();
             label.Text = text;
             label.Location = new System.Drawing.Point(12, top + 3);
-            label.Size = new System.Drawing.Size(200, 20);
-            control.Location = new System.Drawing.Point(216, top);
+            label.Size = new System.Drawing.Size(270, 20);
+            control.Location = new System.Drawing.Point(286, top);
             this.Controls.Add(label);
             this.Controls.Add(control);
             top += 27;
@@ -144,10 +144,10 @@ namespace FFXISwitchMon
             this.rGatherTimer = new System.Windows.Forms.RadioButton();
             this.rGatherTimer.Location = new System.Drawing.Point(12, top);
             this.rGatherTimer.Name = "rGatherTimer";
-            this.rGatherTimer.Size = new System.Drawing.Size(200, 20);
+            this.rGatherTimer.Size = new System.Drawing.Size(270, 20);
             this.rGatherTimer.Text = "Look for game windows every (ms):";
             this.nGatherInterval = new System.Windows.Forms.NumericUpDown();
-            this.nGatherInterval.Location = new System.Drawing.Point(216, top);
+            this.nGatherInterval.Location = new System.Drawing.Point(286, top);
             this.nGatherInterval.Maximum = 600000;
             this.nGatherInterval.Minimum = 100;
             this.nGatherInterval.Name = "nGatherInterval";
@@ -187,7 +187,7 @@ namespace FFXISwitchMon
             this.clWindows.CheckOnClick = true;
             this.clWindows.Location = new System.Drawing.Point(12, top);
             this.clWindows.Name = "clWindows";
-            this.clWindows.Size = new System.Drawing.Size(404, 64);
+            this.clWindows.Size = new System.Drawing.Size(474, 64);
             this.Controls.Add(this.clWindows);
             top += 72;
             // 
@@ -195,7 +195,7 @@ namespace FFXISwitchMon
             // 
             this.bOK = new System.Windows.Forms.Button();
             this.bOK.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.bOK.Location = new System.Drawing.Point(260, top);
+            this.bOK.Location = new System.Drawing.Point(330, top);
             this.bOK.Name = "bOK";
             this.bOK.Size = new System.Drawing.Size(75, 23);
             this.bOK.Text = "OK";
@@ -206,7 +206,7 @@ namespace FFXISwitchMon
             // 
             this.bCancel = new System.Windows.Forms.Button();
             this.bCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.bCancel.Location = new System.Drawing.Point(341, top);
+            this.bCancel.Location = new System.Drawing.Point(411, top);
             this.bCancel.Name = "bCancel";
             this.bCancel.Size = new System.Drawing.Size(75, 23);
             this.bCancel.Text = "Cancel";
@@ -216,7 +216,7 @@ namespace FFXISwitchMon
             // 
             this.AcceptButton = this.bOK;
             this.CancelButton = this.bCancel;
-            this.ClientSize = new System.Drawing.Size(428, top + 35);
+            this.ClientSize = new System.Drawing.Size(498, top + 35);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
