@@ -25,6 +25,8 @@ namespace FFXISwitchMon.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, second.GetValue<byte[]>("window"));
             Assert.Equal(5, second.GetValue<int>("buttonopenmenu", 5));
             Assert.False(second.Exists("gone"));
+            Assert.Equal(7, second.GetValue<int>("lastjoy", 7));          // a value of another type gives the default
+            Assert.Equal(0, second.GetValue<int>("lastjoy"));
             Registry.CurrentUser.DeleteSubKeyTree(key);
         }
     }

@@ -92,6 +92,24 @@ namespace FFXISwitchMon.Tests
         }
 
         [Fact]
+        public void StartDiscardsMagnifierStatesTooShortOrNotBytes()
+        {
+            Harness.Run(() =>
+            {
+                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\FFOSwitchMon", false);
+                Microsoft.Win32.RegistryKey set = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\FFOSwitchMon\sets\Default");
+                set.SetValue("SHORT", new byte[32]);
+                set.SetValue("TEXT", "not a state");
+                byte[] state = new byte[33];
+                System.BitConverter.GetBytes(90).CopyTo(state, 17);      // zoom
+                set.SetValue("GOOD", state);
+                fMonitor monitor = Harness.Monitor(new Pad(), true);
+                Assert.Equal(new[] { "GOOD" }, monitor.MagManager.ActiveSet.Windows.Keys);
+                Assert.Equal(90, monitor.MagManager.ActiveSet.Windows["GOOD"].Zoom);
+            });
+        }
+
+        [Fact]
         public void ExitSavesAndEndsTheMessageLoop()
         {
             Harness.Run(() =>
