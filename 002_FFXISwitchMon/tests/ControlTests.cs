@@ -8,12 +8,6 @@ namespace FFXISwitchMon.Tests
 {
     public class ControlTests
     {
-        static RegistryKey Settings()
-        {
-            Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\FFOSwitchMon", false);
-            return Registry.CurrentUser.CreateSubKey(@"SOFTWARE\FFOSwitchMon");
-        }
-
         static fMenu OpenMenu()
         {
             return Application.OpenForms.OfType<fMenu>().SingleOrDefault(m => !m.IsDisposed && m.Visible);
@@ -27,7 +21,7 @@ namespace FFXISwitchMon.Tests
                 using (new Game("A"))
                 using (new Game("B"))
                 {
-                    Settings().SetValue("buttonflipnext", 2);
+                    Harness.FreshSettings().SetValue("buttonflipnext", 2);
                     Pad pad = new Pad();
                     fMonitor monitor = Harness.Monitor(pad, true);
                     FFXIWindow before = monitor.CurrentWindow;
@@ -49,7 +43,7 @@ namespace FFXISwitchMon.Tests
                 using (new Game("A"))
                 using (new Game("B"))
                 {
-                    RegistryKey key = Settings();
+                    RegistryKey key = Harness.FreshSettings();
                     key.SetValue("menutop", 120);
                     key.SetValue("menuleft", 140);
                     RegistryKey menu = key.CreateSubKey("menu");

@@ -86,12 +86,21 @@ namespace FFXISwitchMon.Tests
         public static fMonitor Monitor(Pad pad, bool keepRegistry = false)
         {
             if (!keepRegistry)
-                Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\FFOSwitchMon", false);
+                FreshSettings();
             Environment.SetEnvironmentVariable("DIRECTINPUT_DEVICE_DIR", pad.Dir);
             fMonitor monitor = new fMonitor();
             monitors.Add(monitor);
             Pump(100);
             return monitor;
+        }
+
+        /// <summary>
+        /// The program's registry key, emptied.
+        /// </summary>
+        public static RegistryKey FreshSettings()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\FFOSwitchMon", false);
+            return Registry.CurrentUser.CreateSubKey(@"SOFTWARE\FFOSwitchMon");
         }
 
         /// <summary>

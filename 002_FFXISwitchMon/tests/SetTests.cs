@@ -96,8 +96,7 @@ namespace FFXISwitchMon.Tests
         {
             Harness.Run(() =>
             {
-                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\FFOSwitchMon", false);
-                Microsoft.Win32.RegistryKey set = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\FFOSwitchMon\sets\Default");
+                Microsoft.Win32.RegistryKey set = Harness.FreshSettings().CreateSubKey(@"sets\Default");
                 set.SetValue("SHORT", new byte[32]);
                 set.SetValue("TEXT", "not a state");
                 byte[] state = new byte[33];
