@@ -57,9 +57,9 @@ namespace FFXISwitchMon.Tests
         {
             Harness.Run(() =>
             {
-                using (new Game("A"))
-                using (new Game("B"))
-                using (new Game("C"))
+                using (Game a = new Game("A"))
+                using (Game b = new Game("B"))
+                using (Game c = new Game("C"))
                 {
                     fMonitor monitor = Harness.Monitor(new Pad());
                     IntPtr[] w = Hwnds(monitor);
@@ -79,6 +79,13 @@ namespace FFXISwitchMon.Tests
                     Assert.Equal(w[2], WinAPI.GetForegroundWindow());
                     Assert.Equal(w[2], TopGameWindow(monitor));
                     Assert.Equal(new[] { w[2], w[1], w[2] }, changed);
+
+                    // The last two close while the last is current: Previous goes to the one left.
+                    monitor.WindowList[0].unallowactivate = false;
+                    foreach (Game game in new[] { a, b, c })
+                        if (game.Hwnd != w[0]) game.Dispose();
+                    monitor.ExecuteCommand(ActionCommand.ActivatePrev);
+                    Assert.Equal(w[0], WinAPI.GetForegroundWindow());
                 }
             });
         }

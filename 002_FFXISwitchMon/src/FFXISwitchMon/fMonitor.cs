@@ -450,7 +450,7 @@ namespace FFXISwitchMon
         while (tried <= FFXIWindows.Count)
         {
           projected -= 1;
-          if (projected < 0)
+          if (projected < 0 || projected >= FFXIWindows.Count)
             projected = FFXIWindows.Count - 1;
 
           FFXIWindow window = FFXIWindows[projected];
