@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -46,6 +47,12 @@ namespace FFXISwitchMon.Tests
                     // The game stand-in's background (0.125, 0.25, 0.5), not the magnifier's own SlateGray.
                     Color c = ScreenPixel(mag.PointToScreen(new Point(mag.ClientSize.Width / 2, mag.ClientSize.Height / 2)));
                     Assert.True(Math.Abs(c.R - 32) < 3 && Math.Abs(c.G - 64) < 3 && Math.Abs(c.B - 128) < 3, c.ToString());
+
+                    // Each frame lets its buffer go: two seconds of frames don't grow the process.
+                    mag.Size = new Size(600, 500);
+                    long before = Process.GetCurrentProcess().WorkingSet64;
+                    Harness.Pump(2000);
+                    Assert.InRange(Process.GetCurrentProcess().WorkingSet64 - before, long.MinValue, 20 << 20);
 
                     Assert.Equal(monitor.CurrentWindow.hwnd, Harness.Field<IntPtr>(mag, "hWndTarget"));
                     monitor.ExecuteCommand(ActionCommand.ActivateNext);

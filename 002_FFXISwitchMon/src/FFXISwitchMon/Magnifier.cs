@@ -352,6 +352,7 @@ namespace FFXISwitchMon
 					}
 
 					grafx.Render( gMagnifier );
+					grafx.Dispose();
 
 				}
 				catch( Exception e ) {
