@@ -25,6 +25,13 @@ namespace FFXISwitchMon.Tests
             Assert.Equal(new[] { "down 3", "up 3" }, seen);
             Assert.Equal(joystick.ID, new Joy.Joysticks()[0].ID);
             joystick.Unacquire();
+
+            // A device that can't be opened is left out, and the program starts with the next one.
+            Pad second = new Pad(name: "js1");
+            System.Diagnostics.Process.Start("ln", "-s /nonexistent " + System.IO.Path.Combine(second.Dir, "js0")).WaitForExit();
+            fMonitor monitor = Harness.Monitor(second);
+            Assert.Equal(1, monitor.Joysticks.Count);
+            Assert.Equal("Joystick js1", monitor.ActiveJoystick.Name);
             });
         }
     }

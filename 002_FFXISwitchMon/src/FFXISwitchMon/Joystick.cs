@@ -42,6 +42,7 @@ namespace Joy
 			}
 			catch ( Exception oe ) {
 				Trace.WriteLine( "Joystick(): " + oe.Message );
+				throw;
 			}
 		}
 
@@ -200,8 +201,13 @@ namespace Joy
 			try {
 				DeviceList dl = Manager.GetDevices(DeviceClass.GameControl, EnumDevicesFlags.AttachedOnly);
 				foreach( DeviceInstance di in dl ) {
-					Joystick joy = new Joystick( this, di, m_form.Handle );
-					m_joysticks.Add(joy);
+					try {
+						Joystick joy = new Joystick( this, di, m_form.Handle );
+						m_joysticks.Add(joy);
+					}
+					catch ( Exception ) {
+						// Joystick() has traced why; the device is left out, the others still count
+					}
 				}
 			}
 			catch ( Exception oe ) {
