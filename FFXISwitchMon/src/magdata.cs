@@ -49,7 +49,7 @@ namespace FFXISwitchMon
             {
                 byte dataversion = statedata[0];
                 /* Ignore the rest of the data if the version is different. */
-                if ( dataversion <= 0 )
+                if ( dataversion <= DATAVERSION )
                 {
                     m_left = BitConverter.ToInt32( statedata, 1 );
                     m_top = BitConverter.ToInt32( statedata, 5 );
