@@ -165,7 +165,7 @@ namespace Joy
 		{
 			get { 
 				try {
-					return (Joystick)m_joysticks[index];
+					return m_joysticks[index];
 				}
 				catch ( Exception ) {
 					return null;

@@ -470,7 +470,7 @@ namespace FFXISwitchMon
 
                         // If the user moved the stick far enough in ANY direction, arrange for 
                         // a menu item selection change.
-                        int magnitude = (int)Math.Sqrt(Math.Pow(Math.Abs((double)joyX), 2) + Math.Pow(Math.Abs((double)joyY), 2));
+                        int magnitude = (int)Math.Sqrt(Math.Pow(Math.Abs(joyX), 2) + Math.Pow(Math.Abs(joyY), 2));
 
                         // Determine currently selected menu item.
                         int curselection = -1;
