@@ -44,7 +44,7 @@ namespace FFXISwitchMon
             System.Diagnostics.Trace.WriteLine( "----------------------------\nDebug Mode Enabled.\n----------------------------" );
 
             System.Diagnostics.Trace.WriteLine( "WARNING: Fake game window generation ENABLED!" );
-            fMonitor f = new fMonitor();
+            new fMonitor();
 
             Application.Run();
         }

@@ -273,8 +273,7 @@ namespace FFXISwitchMon
             IntPtr hProcess = WinAPI.OpenProcess(0x0400 | 0x0010, // Query Information | Read memory
                 0, processId);
 
-            int hProcessID = (int)hProcess;
-            if (hProcessID > 0)
+            if ((int)hProcess > 0)
             {
               uint[] name = new uint[1];
               uint cbNeeded = 0;
@@ -328,7 +327,7 @@ namespace FFXISwitchMon
     {
       foreach (FFXIWindow window in array)
       {
-        if ((IntPtr)window.hwnd == item.hwnd)
+        if (window.hwnd == item.hwnd)
           return true;
       }
       return false;
@@ -348,15 +347,15 @@ namespace FFXISwitchMon
       if (fweHWND != hWnd)
       {
         //  Get the thread id of focused window
-        int fweThID = (int)WinAPI.GetWindowThreadProcessId(fweHWND, out temp);
+        uint fweThID = WinAPI.GetWindowThreadProcessId(fweHWND, out temp);
         //  Get the thread id of our thread
-        int currentThID = (int)WinAPI.GetCurrentThreadId();
+        uint currentThID = WinAPI.GetCurrentThreadId();
         //  If both ids are NOT the same thread
         if (fweThID != currentThID)
         {
           //  Attach our thread to the focused 
           //  window thread so that their input is shared.
-          WinAPI.AttachThreadInput((uint)fweThID, (uint)currentThID, true);
+          WinAPI.AttachThreadInput(fweThID, currentThID, true);
 
           //  Try to force the window to the top and focus
           WinAPI.BringWindowToTop(hWnd);
@@ -371,7 +370,7 @@ namespace FFXISwitchMon
           }
 
           //  Detach the thread input
-          WinAPI.AttachThreadInput((uint)fweThID, (uint)currentThID, false);
+          WinAPI.AttachThreadInput(fweThID, currentThID, false);
         }
         else // If we're on the same thread...  We don't have a problem.
         {
