@@ -85,6 +85,14 @@ namespace FFXISwitchMon
             return null;
         }
 
+        /// <summary>
+        /// Release the registry key.  Use this when done with a key opened by OpenSubKey.
+        /// </summary>
+        public void Close()
+        {
+            m_config.Close();
+        }
+
         public void RemoveSubKey( String name )
         {
             m_config.DeleteSubKey( name );

@@ -60,6 +60,10 @@ namespace FFXISwitchMon.Tests
                     Assert.True(Harness.Until(() => OpenMenu() != null));
                     fMenu shown = OpenMenu();
                     Assert.Equal(new System.Drawing.Point(140, 120), shown.Location);
+                    // Each frame lets its buffer go: two seconds of frames don't grow the process.
+                    long memory = System.Diagnostics.Process.GetCurrentProcess().WorkingSet64;
+                    Harness.Pump(2000);
+                    Assert.InRange(System.Diagnostics.Process.GetCurrentProcess().WorkingSet64 - memory, long.MinValue, 20 << 20);
                     Array items = Harness.Field<Array>(shown, "menuitems");
                     Assert.Equal(new[] { "Next", "Big Default", "Next:\n(none)" },
                         items.Cast<object>().Select(i => Harness.Prop<string>(i, "MenuText")));
@@ -71,6 +75,19 @@ namespace FFXISwitchMon.Tests
                     Assert.True(Harness.Until(() => OpenMenu() == null));
                     Assert.NotSame(before, monitor.CurrentWindow);
                     Assert.Equal(140, monitor.Config.GetValue<int>("menuleft", 0));
+                    Assert.True(Harness.Released(Harness.Field<System.Drawing.Graphics>(shown, "gMenu")));
+                    pad.Axis(1, 0);
+
+                    // Seven items of 51 degrees leave 54 before the first: up and left, nearer the first than the last, is the first.
+                    key.CreateSubKey("menu").SetValue("order", "0|1|2|3|4|0|1");   // the menu closed its key: Mono drops every handle on it
+                    pad.Button(5, true);
+                    Assert.True(Harness.Until(() => OpenMenu() != null));
+                    pad.Axis(0, -10000);
+                    pad.Axis(1, -20057);
+                    Assert.True(Harness.Until(() => Harness.Field<int>(OpenMenu(), "ui_cur_selected") == 0));
+                    pad.Button(5, false);
+                    Assert.True(Harness.Until(() => OpenMenu() == null));
+                    pad.Axis(0, 0);
                     pad.Axis(1, 0);
                 }
             });

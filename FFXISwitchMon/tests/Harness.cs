@@ -171,6 +171,15 @@ namespace FFXISwitchMon.Tests
             return (T)owner.GetType().GetProperty(name).GetValue(owner);
         }
 
+        /// <summary>
+        /// Whether a Graphics has been disposed: a released one throws on use.
+        /// </summary>
+        public static bool Released(System.Drawing.Graphics g)
+        {
+            try { return g.DpiX < 0; }
+            catch (ArgumentException) { return true; }
+        }
+
         public static void Click(object owner, string menuItem)
         {
             Field<ToolStripMenuItem>(owner, menuItem).PerformClick();

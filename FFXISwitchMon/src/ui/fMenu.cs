@@ -247,6 +247,7 @@ namespace FFXISwitchMon
                     { }
                 }
             }
+            options.Close();
 
             bool magOpen = m_parent.MagManager.AnyOpen();
             string curSetName = m_parent.MagManager.ActiveSet.Name;
@@ -454,7 +455,8 @@ namespace FFXISwitchMon
                     bufferGfx.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
                     // Clear the window
-                    bufferGfx.Graphics.FillRegion(ui_backgroundColor, bufferGfx.Graphics.Clip);
+                    using (Region clip = bufferGfx.Graphics.Clip)
+                        bufferGfx.Graphics.FillRegion(ui_backgroundColor, clip);
 
                     // Attempt to draw all items
                     try
@@ -500,7 +502,7 @@ namespace FFXISwitchMon
                             if (angletotest >= (360)) angletotest -= 360;
 
                             // Compute the index of the arc object that this angle falls into.
-                            curselection = angletotest / this.ui_itemchunksize;
+                            curselection = (angletotest / this.ui_itemchunksize) % this.ui_itemcount;
                         }
 
                         // Draw the selector “whole”
@@ -604,6 +606,7 @@ namespace FFXISwitchMon
 
                     // Render to screen.
                     bufferGfx.Render(this.gMenu);
+                    bufferGfx.Dispose();
                 }
                 catch (Exception ex)
                 {
@@ -673,6 +676,15 @@ namespace FFXISwitchMon
             if (disposing && (components != null))
             {
                 components.Dispose();
+                gMenu.Dispose();
+                buffermgr.Dispose();
+                ui_penBase.Dispose();
+                ui_penSelector.Dispose();
+                ui_penSelectorCircle.Dispose();
+                ui_backgroundColor.Dispose();
+                ui_textColor.Dispose();
+                ui_font.Dispose();
+                m_player.Dispose();
             }
 
             base.Dispose(disposing);
