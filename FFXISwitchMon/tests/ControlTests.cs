@@ -106,6 +106,9 @@ namespace FFXISwitchMon.Tests
                     fMonitor monitor = Harness.Monitor(first);
                     Harness.Click(monitor, "miMagnifier");
                     fMagnifier mag = monitor.MagManager.ActiveSet.Windows.Values.Single().window;
+                    Harness.Click(monitor, "miMagnifier");
+                    fMagnifier closed = monitor.MagManager.ActiveSet.Windows.Values.Single(s => s.window != mag).window;
+                    Harness.Click(closed, "miCloseMag");
 
                     Harness.Answer("fOptions", form =>
                     {
@@ -121,6 +124,7 @@ namespace FFXISwitchMon.Tests
                     Harness.Click(monitor, "miOptions");
 
                     Assert.Equal(60, Harness.Field<Timer>(mag, "tMain").Interval);
+                    Assert.Equal(30, Harness.Field<Timer>(closed, "tMain").Interval);   // a closed magnifier hears no more
                     Assert.True(monitor.WindowList[0].unallowactivate);
                     Assert.Same(monitor.Joysticks[1], monitor.ActiveJoystick);
                     using (Game c = new Game("C"))
@@ -143,6 +147,7 @@ namespace FFXISwitchMon.Tests
                     Harness.Click(monitor, "miOptions");
                     Assert.Equal(60, Harness.Field<Timer>(mag, "tMain").Interval);
                     Assert.Equal(60, monitor.Config.GetValue<int>("maginterval", 30));
+                    Assert.True(Harness.Field<fOptions>(monitor, "opt").IsDisposed);
 
                     fMonitor again = Harness.Monitor(first, true);
                     Assert.Equal(monitor.Joysticks[1].ID, again.ActiveJoystick.ID);

@@ -55,8 +55,10 @@ namespace FFXISwitchMon.Tests
                     Assert.InRange(Process.GetCurrentProcess().WorkingSet64 - before, long.MinValue, 20 << 20);
 
                     Assert.Equal(monitor.CurrentWindow.hwnd, Harness.Field<IntPtr>(mag, "hWndTarget"));
+                    Graphics first = Harness.Field<Graphics>(mag, "gSource");
                     monitor.ExecuteCommand(ActionCommand.ActivateNext);
                     Assert.Equal(monitor.CurrentWindow.hwnd, Harness.Field<IntPtr>(mag, "hWndTarget"));
+                    Assert.True(Harness.Released(first));                 // the former source's Graphics is let go
                     Harness.Click(mag, "miLockSource");
                     IntPtr locked = monitor.CurrentWindow.hwnd;
                     monitor.ExecuteCommand(ActionCommand.ActivateNext);
@@ -65,6 +67,7 @@ namespace FFXISwitchMon.Tests
                     // A hidden magnifier is shown again before a new one is made.
                     Harness.Click(mag, "miCloseMag");
                     Assert.False(States(monitor)[0].Visible);
+                    Assert.True(Harness.Released(Harness.Field<Graphics>(mag, "gMagnifier")));
                     Harness.Click(monitor, "miMagnifier");
                     Assert.Single(States(monitor));
                     Assert.True(States(monitor)[0].Visible);

@@ -135,6 +135,10 @@ namespace FFXISwitchMon
 		private void fMagnifier_FormClosed( object sender, FormClosedEventArgs e )
 		{
 			m_parent.WindowChanged -= new windowevent( m_parent_WindowChanged );
+			m_parent.OptionsUpdated -= new genericevent( m_parent_OptionsUpdated );
+			gMagnifier.Dispose();
+			if( gSource != null ) gSource.Dispose();
+			buffermgr.Dispose();
 		}
 		#endregion
 
@@ -343,6 +347,7 @@ namespace FFXISwitchMon
 					}
 					catch( ArgumentException ae ) {
 						grafx.Graphics.ReleaseHdc();
+						gSource.Dispose();
 						gSource = null;
 						SetSource( WinAPI.GetDesktopWindow() );
 						Trace.WriteLine( "DrawFrame: ArgumentException during capture, assuming source was removed. (" + ae.Message + ")" );
@@ -365,6 +370,7 @@ namespace FFXISwitchMon
 		{
 			if( !m_locksource ) {
 				if( hWnd != System.IntPtr.Zero && hWndTarget == hWnd ) return;
+				if( gSource != null ) gSource.Dispose();
 
 				if( hWnd != System.IntPtr.Zero ) {
 					hWndTarget = hWnd;

@@ -652,6 +652,7 @@ namespace FFXISwitchMon
         if (opt.ShowDialog(this) == DialogResult.OK)
           if (OptionsUpdated != null)
             OptionsUpdated();
+        opt.Dispose();
       }
     }
 
