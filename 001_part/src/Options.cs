@@ -73,7 +73,7 @@ namespace FFXISwitchMon
                 if (newkey == null && !nocreate)
                     newkey = m_config.CreateSubKey(name);
 
-                return new Options(newkey);
+                return newkey == null ? null : new Options(newkey);
 
             }
             catch { }

@@ -76,7 +76,7 @@ namespace FFXISwitchMon
                 RegistryKey newsubkey = m_config.OpenSubKey( name, true );
                 if ( newsubkey == null && !nocreate )
                     newsubkey = m_config.CreateSubKey( name );
-                return new Options( newsubkey );
+                return newsubkey == null ? null : new Options( newsubkey );
             }
             catch ( Exception ex )
             {

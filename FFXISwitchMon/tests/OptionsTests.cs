@@ -27,6 +27,7 @@ namespace FFXISwitchMon.Tests
             Assert.False(second.Exists("gone"));
             Assert.Equal(7, second.GetValue<int>("lastjoy", 7));          // a value of another type gives the default
             Assert.Equal(0, second.GetValue<int>("lastjoy"));
+            Assert.Null(second.OpenSubKey("missing", true));               // no-create: a missing key is absent
             Registry.CurrentUser.DeleteSubKeyTree(key);
         }
     }
